@@ -41,7 +41,7 @@ namespace MFR_common.Tests {
 		}
 
 		[Fact]
-		public void NormalizeChecksCountsOnlyAfterClearing() {
+		public void NormalizeIgnoresClearedCountsAndNeedsWholeRecord() {
 			byte[] normalized = Record.Normalized("In1_funktion=2", "Measure_range=2", "In1_threshold_value_on_range1=15");
 			Assert.Equal(0, Record.U16(normalized, 9));
 			Assert.Throws<EndOfStreamException>(() => MFR_common.normalize(normalized[..54]));
