@@ -656,10 +656,9 @@ namespace MFR_common {
 		private static ushort calcV(double vin, ushort fac, ushort r_type) {
 			double Rt = (fac == 30) ? 6 : 15;
 			double vccC = (r_type == 1) ? 4.9 : 5.2;
-			// The cast to ushort wraps instead of failing when the value is too large, so a high
-			// voltage can come out as a small count. normalize rejects counts above 4092, which
-			// with fac 15 and r_type 1 is about 14.7.
-			return (ushort)(Math.Round(samples * (vin / (vccC / Math.Pow(2, bit) / (Rt / (Rh + Rt))))));
+			// A count above 65535 is held at 65535 rather than wrapped. normalize rejects counts
+			// above 4092, which with fac 15 and r_type 1 is about 14.7.
+			return (ushort)Math.Min(ushort.MaxValue, Math.Round(samples * (vin / (vccC / Math.Pow(2, bit) / (Rt / (Rh + Rt))))));
 		}
 		/// <summary>
 		/// The inverse of calcV, rounded to one decimal, so a read and write round trip can move
@@ -723,10 +722,11 @@ namespace MFR_common {
 				Rw_protection = reader.ReadByte();
 
 				// CALC: prescaler as time
-				In1_counter_value_up = (ushort)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_up)));
-				In1_counter_value_down = (ushort)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_down)));
+				In1_counter_value_up = (uint)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_up)));
+				In1_counter_value_down = (uint)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_down)));
 			} catch (Exception ex) {
 				Debug.WriteLine($"could not decode blob. Error: {ex.Message}");
+				throw;
 			}
 		}
 		/// <summary>
@@ -756,8 +756,8 @@ namespace MFR_common {
 						writer.Write(calcV(In2_threshold_value_off_range2, 30, R_type));
 
 						// CALC: prescaler as count
-						writer.Write((ushort)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_up))));
-						writer.Write((ushort)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_down))));
+						writer.Write(Convert.ToUInt16(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_up))));
+						writer.Write(Convert.ToUInt16(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_down))));
 
 						writer.Write(In1_pwm_value_up);
 						writer.Write(In1_pwm_value_down);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace MFR_common.Tests {
@@ -75,22 +76,22 @@ namespace MFR_common.Tests {
 			Assert.Equal(25, Record.U16(blob, 36));
 			Assert.Equal(3151, Record.U16(Record.With("R_type=2").ToBlob(), 9));
 			Assert.Equal(40000 / 64, Record.U16(Record.With("In1_pwm_clock_prescaler=5").ToBlob(), 25));
+			Assert.Equal(new byte[55], Record.With("In1_counter_value_up=100").ToBlob());
 		}
 
 		[Fact]
 		public void FromBlobRestoresSettings() {
 			MFRData data = new MFRData();
-			data.FromBlob(Record.With("In1_funktion=5", "In1_threshold_value_off_range2=17.5", "In1_counter_value_down=250", "In1_pwm_clock_prescaler=2", "Out1_output_funktion=1", "Out1_impulse_time_on_high=0.7", "Out1_falling_delay=12.3").ToBlob());
+			data.FromBlob(Record.With("In1_funktion=5", "In1_threshold_value_off_range2=17.5", "In1_counter_value_up=100000", "In1_counter_value_down=250", "In1_pwm_clock_prescaler=2", "Out1_output_funktion=1", "Out1_impulse_time_on_high=0.7", "Out1_falling_delay=12.3").ToBlob());
 			Assert.Equal(12.0, data.In1_threshold_value_on_range1, 6);
 			Assert.Equal(17.5, data.In1_threshold_value_off_range2, 6);
-			Assert.Equal(500u, data.In1_counter_value_up);
+			Assert.Equal(100000u, data.In1_counter_value_up);
 			Assert.Equal(250u, data.In1_counter_value_down);
 			Assert.Equal(0.7, data.Out1_impulse_time_on_high, 6);
 			Assert.Equal(12.3, data.Out1_falling_delay, 6);
 			Assert.True(data.Freq1 && data.HasImpulse);
 
-			data.FromBlob(new byte[] { 47, 0, 3 });
-			Assert.Equal(3, data.Connector);
+			Assert.Throws<EndOfStreamException>(() => data.FromBlob(new byte[] { 47, 0, 3 }));
 		}
 	}
 }
