@@ -274,7 +274,7 @@ namespace MFR_common {
 		private byte z_type;
 		private byte i_type;
 		private static double Rh = 30.0;
-		private static double bit = 10.0f;
+		private static double bit = 10.0;
 		private static double samples = 4;
 
 		/// <summary>
@@ -666,10 +666,9 @@ namespace MFR_common {
 		/// 0.014355 ≈ 12.0.
 		/// </summary>
 		private static double rev_calcV(ushort adc, ushort fac, ushort r_type) {
-			double adc_val = adc;
 			double Rt = (fac == 30) ? 6 : 15;
 			double vccC = (r_type == 1) ? 4.9 : 5.2;
-			return Math.Round(adc_val / samples * (vccC / Math.Pow(2, bit) / (Rt / (Rh + Rt))), 1);
+			return Math.Round(adc / samples * (vccC / Math.Pow(2, bit) / (Rt / (Rh + Rt))), 1);
 		}
 
 		/// <summary>
@@ -722,8 +721,8 @@ namespace MFR_common {
 				Rw_protection = reader.ReadByte();
 
 				// CALC: prescaler as time
-				In1_counter_value_up = (uint)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_up)));
-				In1_counter_value_down = (uint)(20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_down)));
+				In1_counter_value_up = 20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_up));
+				In1_counter_value_down = 20000000 / Math.Max(1, (prescaler_lu(In1_pwm_clock_prescaler) * In1_counter_value_down));
 			} catch (Exception ex) {
 				Debug.WriteLine($"could not decode blob. Error: {ex.Message}");
 				throw;
