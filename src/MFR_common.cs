@@ -677,7 +677,7 @@ namespace MFR_common {
 		/// <param name="data">Filedata</param>
 		public void FromBlob(byte[] data) {
 			try {
-				System.IO.BinaryReader reader = new System.IO.BinaryReader(new System.IO.MemoryStream(data));
+				BinaryReader reader = new BinaryReader(new MemoryStream(data));
 				Device_id = reader.ReadUInt16();
 				Connector = reader.ReadByte();
 				R_type = reader.ReadByte();
